@@ -167,6 +167,7 @@ namespace GSMPanel
 			}
 			lmsServiceIntent = new Intent(this, typeof(GSMPanelService));
 			StartService(lmsServiceIntent);
+			BindService(lmsServiceIntent, new GSMPanelServiceConnection(this), Bind.AutoCreate);
 		}
 
 		/// <summary>
