@@ -26,7 +26,13 @@ namespace GSMPanel.Tests
 		}
 
 		/// <summary>Runs the commands and answers the last screen.</summary>
-		protected string Run(params string[] commands) => commands.Select(Phone.Run).Last();
+		protected string Run(params string[] commands)
+		{
+			string screen = null;
+			foreach (string command in commands)
+				screen = Phone.Run(command);
+			return screen;
+		}
 
 		/// <summary>Adds a panel through the dialog that the first start opens, or the options menu.</summary>
 		protected string AddPanel(string name, string phone1, string zone1 = "Зона 1", string zone2 = "Зона 2")
