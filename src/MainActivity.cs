@@ -387,10 +387,10 @@ namespace GSMPanel
 							// Zone 0 sends the bare word with no zone prefix, which addresses all
 							// zones. Zones 1 and 2 are prefixed with their number and a space, for
 							// example "2 ВЗЯТЬ".
-							SendCommand(r1, r2, 0, (r2 != 0? r2.ToString() + " ":"") + "ВЗЯТЬ", "Постановка на охрану" + (r2 != 0 ? "" : "\r\nВсе зоны"));
+							SendCommand(r1, Device.GetZoneID(r1, (byte)r2, this), 0, (r2 != 0? r2.ToString() + " ":"") + "ВЗЯТЬ", "Постановка на охрану" + (r2 != 0 ? "" : "\r\nВсе зоны"));
 							break;
 						case Event.EventType.Disarmed:
-							SendCommand(r1, r2, 0, (r2 != 0 ? r2.ToString() + " " : "") + "СНЯТЬ", "Снятие с охраны" + (r2 != 0 ? "" : "\r\nВсе зоны"));
+							SendCommand(r1, Device.GetZoneID(r1, (byte)r2, this), 0, (r2 != 0 ? r2.ToString() + " " : "") + "СНЯТЬ", "Снятие с охраны" + (r2 != 0 ? "" : "\r\nВсе зоны"));
 							break;
 					}
 				};
@@ -410,10 +410,10 @@ namespace GSMPanel
 			switch (processedEvent)
 			{
 				case Event.EventType.Armed:
-					SendCommand(r1, r2, 0, (r2 != 0 ? r2.ToString() + " " : "") + "ВЗЯТЬ", "Постановка на охрану" + (r2 != 0 ? "" : "\r\nВсе зоны"));
+					SendCommand(r1, Device.GetZoneID(r1, (byte)r2, this), 0, (r2 != 0 ? r2.ToString() + " " : "") + "ВЗЯТЬ", "Постановка на охрану" + (r2 != 0 ? "" : "\r\nВсе зоны"));
 					break;
 				case Event.EventType.Disarmed:
-					SendCommand(r1, r2, 0, (r2 != 0 ? r2.ToString() + " " : "") + "СНЯТЬ", "Снятие с охраны" + (r2 != 0 ? "" : "\r\nВсе зоны"));
+					SendCommand(r1, Device.GetZoneID(r1, (byte)r2, this), 0, (r2 != 0 ? r2.ToString() + " " : "") + "СНЯТЬ", "Снятие с охраны" + (r2 != 0 ? "" : "\r\nВсе зоны"));
 					break;
 			}
 			alert?.Dismiss();
