@@ -115,16 +115,24 @@ namespace Android.App
 	public class ActionBar : Java.Lang.Object
 	{
 		public string Title { get; set; }
-		public Drawable Background { get; private set; }
-		public int Logo { get; private set; }
-		public bool DisplayUseLogo { get; private set; }
-		public bool DisplayShowHome { get; private set; }
 		public bool DisplayHomeAsUp { get; private set; }
 
-		public void SetBackgroundDrawable(Drawable d) => Background = d;
-		public void SetLogo(int resId) => Logo = resId;
-		public void SetDisplayUseLogoEnabled(bool useLogo) => DisplayUseLogo = useLogo;
-		public void SetDisplayShowHomeEnabled(bool showHome) => DisplayShowHome = showHome;
+		public void SetBackgroundDrawable(Drawable d)
+		{
+		}
+
+		public void SetLogo(int resId)
+		{
+		}
+
+		public void SetDisplayUseLogoEnabled(bool useLogo)
+		{
+		}
+
+		public void SetDisplayShowHomeEnabled(bool showHome)
+		{
+		}
+
 		public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUp = showHomeAsUp;
 	}
 
@@ -228,12 +236,7 @@ namespace Android.App
 	{
 		public NotificationChannelGroup(string id, string name)
 		{
-			Id = id;
-			Name = name;
 		}
-
-		public string Id { get; }
-		public string Name { get; }
 	}
 
 	public class NotificationChannel : Java.Lang.Object
@@ -241,22 +244,15 @@ namespace Android.App
 		public NotificationChannel(string id, string name, NotificationImportance importance)
 		{
 			Id = id;
-			Name = name;
 			Importance = importance;
 		}
 
 		public string Id { get; }
-		public string Name { get; }
 		public NotificationImportance Importance { get; }
 		public string Group { get; set; }
 		public Android.Net.Uri Sound { get; private set; }
-		public AudioAttributes AudioAttributes { get; private set; }
 
-		public void SetSound(Android.Net.Uri sound, AudioAttributes audioAttributes)
-		{
-			Sound = sound;
-			AudioAttributes = audioAttributes;
-		}
+		public void SetSound(Android.Net.Uri sound, AudioAttributes audioAttributes) => Sound = sound;
 	}
 
 	public class Notification : Java.Lang.Object
@@ -264,7 +260,6 @@ namespace Android.App
 		public string ChannelId { get; private set; }
 		public string Title { get; private set; }
 		public string Text { get; private set; }
-		public int SmallIcon { get; private set; }
 
 		public class Builder : Java.Lang.Object
 		{
@@ -287,11 +282,7 @@ namespace Android.App
 				return this;
 			}
 
-			public Builder SetSmallIcon(int icon)
-			{
-				notification.SmallIcon = icon;
-				return this;
-			}
+			public Builder SetSmallIcon(int icon) => this;
 
 			public Notification Build() => notification;
 		}
@@ -300,12 +291,13 @@ namespace Android.App
 	/// <summary>Keeps the channels, the notifications on show and every one posted.</summary>
 	public class NotificationManager : Java.Lang.Object
 	{
-		public readonly Dictionary<string, NotificationChannelGroup> Groups = new Dictionary<string, NotificationChannelGroup>();
 		public readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
 		public readonly Dictionary<int, Notification> Active = new Dictionary<int, Notification>();
 		public readonly List<Notification> Posted = new List<Notification>();
 
-		public void CreateNotificationChannelGroup(NotificationChannelGroup group) => Groups.TryAdd(group.Id, group);
+		public void CreateNotificationChannelGroup(NotificationChannelGroup group)
+		{
+		}
 
 		public void CreateNotificationChannel(NotificationChannel channel) => Channels.TryAdd(channel.Id, channel);
 

@@ -52,7 +52,7 @@ namespace Android.Content
 
 		public int GetColor(int id) => Resources.GetColor(id);
 
-		public Drawable GetDrawable(int id) => new Drawable(id);
+		public Drawable GetDrawable(int id) => new Drawable();
 
 		public Permission CheckSelfPermission(string permission) => Host.Granted.Contains(permission) ? Permission.Granted : Permission.Denied;
 
@@ -105,10 +105,7 @@ namespace Android.Content
 	{
 		public ComponentName(Context pkg, Type cls)
 		{
-			ClassName = cls.FullName;
 		}
-
-		public string ClassName { get; }
 	}
 
 	public class Intent : Java.Lang.Object
@@ -174,7 +171,7 @@ namespace Android.Content
 		static SQLiteDatabase Open()
 		{
 			var db = new SQLiteDatabase(System.IO.Path.Combine(Host.DataDir, "providers.db"));
-			db.ExecSQL("CREATE TABLE IF NOT EXISTS inbox (_id INTEGER PRIMARY KEY AUTOINCREMENT, address TEXT, body TEXT, date INTEGER, read INTEGER DEFAULT 0);");
+			db.ExecSQL("CREATE TABLE IF NOT EXISTS inbox (_id INTEGER PRIMARY KEY AUTOINCREMENT, address TEXT, body TEXT, date INTEGER);");
 			db.ExecSQL("CREATE TABLE IF NOT EXISTS phones (_id INTEGER PRIMARY KEY AUTOINCREMENT, display_name TEXT, data1 TEXT, data4 TEXT);");
 			return db;
 		}

@@ -42,18 +42,16 @@ namespace Android.Graphics
 		public enum Mode { SrcAtop = 9 }
 	}
 
-	public enum TypefaceStyle { Normal = 0, Bold = 1 }
+	public enum TypefaceStyle { Bold = 1 }
 
 	public class Typeface : Java.Lang.Object
 	{
-		public string Path { get; private set; }
-
 		/// <summary>Fails, as on a phone, when the asset is missing.</summary>
 		public static Typeface CreateFromAsset(AssetManager mgr, string path)
 		{
 			if (!File.Exists(mgr.PathOf(path)))
 				throw new FileNotFoundException("Font asset not found " + path);
-			return new Typeface { Path = path };
+			return new Typeface();
 		}
 	}
 }
@@ -62,12 +60,6 @@ namespace Android.Graphics.Drawables
 {
 	public class Drawable : Java.Lang.Object
 	{
-		public Drawable(int resourceId)
-		{
-			ResourceId = resourceId;
-		}
-
-		public int ResourceId { get; }
 		public Color? ColorFilter { get; private set; }
 
 		public void SetColorFilter(Color color, PorterDuff.Mode mode) => ColorFilter = color;

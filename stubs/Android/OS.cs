@@ -28,7 +28,7 @@ namespace Android.OS
 
 	public enum StartCommandFlags { }
 
-	public enum StartCommandResult { NotSticky = 2, Sticky = 1 }
+	public enum StartCommandResult { Sticky = 1 }
 }
 
 namespace Android
@@ -79,33 +79,20 @@ namespace Android.Media
 
 	public class AudioAttributes : Java.Lang.Object
 	{
-		public AudioContentType ContentType { get; private set; }
-		public AudioUsageKind Usage { get; private set; }
-
 		public class Builder : Java.Lang.Object
 		{
-			readonly AudioAttributes attributes = new AudioAttributes();
+			public Builder SetContentType(AudioContentType contentType) => this;
 
-			public Builder SetContentType(AudioContentType contentType)
-			{
-				attributes.ContentType = contentType;
-				return this;
-			}
+			public Builder SetUsage(AudioUsageKind usage) => this;
 
-			public Builder SetUsage(AudioUsageKind usage)
-			{
-				attributes.Usage = usage;
-				return this;
-			}
-
-			public AudioAttributes Build() => attributes;
+			public AudioAttributes Build() => new AudioAttributes();
 		}
 	}
 }
 
 namespace Android.Util
 {
-	public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
+	public enum ComplexUnitType { Sp = 2 }
 
 	public class DisplayMetrics : Java.Lang.Object
 	{

@@ -37,7 +37,7 @@ namespace Android.Runtime
 			Application.Context = new Application();
 		}
 
-		public static void Post(Action action) => looper.Enqueue(action);
+		internal static void Post(Action action) => looper.Enqueue(action);
 
 		/// <summary>Runs what the callbacks queued, until the queue is empty.</summary>
 		public static void Loop()

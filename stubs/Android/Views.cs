@@ -14,7 +14,7 @@ namespace Android.Views
 	[Flags]
 	public enum GravityFlags { CenterVertical = 16, Left = 3, Right = 5 }
 
-	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+	public enum ViewStates { Visible = 0, Gone = 8 }
 
 	public class ContextThemeWrapper : Context
 	{
@@ -29,10 +29,8 @@ namespace Android.Views
 
 		public View(Context context)
 		{
-			Context = context;
 		}
 
-		public Context Context { get; }
 		public int Id { get; set; }
 		public ViewGroup Parent { get; internal set; }
 		public ViewStates Visibility { get; set; }
@@ -89,12 +87,7 @@ namespace Android.Views
 
 			public LayoutParams(int width, int height)
 			{
-				Width = width;
-				Height = height;
 			}
-
-			public int Width { get; }
-			public int Height { get; }
 		}
 
 		public void AddView(View child)

@@ -25,11 +25,12 @@ namespace Android.Widget
 		}
 		public Color? TextColor { get; private set; }
 		public GravityFlags Gravity { get; set; }
-		public Typeface Typeface { get; private set; }
 
 		public void SetTextColor(Color color) => TextColor = color;
 
-		public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
+		public void SetTypeface(Typeface tf, TypefaceStyle style)
+		{
+		}
 
 		public void SetTextSize(ComplexUnitType unit, float size)
 		{
@@ -109,7 +110,7 @@ namespace Android.Widget
 		{
 		}
 
-		public Drawable ThumbDrawable { get; } = new Drawable(0);
+		public Drawable ThumbDrawable { get; } = new Drawable();
 	}
 
 	public class ImageView : View
@@ -225,7 +226,7 @@ namespace Android.Widget
 		public void Show() => Host.Top.ShownMenu = (Menu)Menu;
 	}
 
-	public enum ToastLength { Short = 0, Long = 1 }
+	public enum ToastLength { Long = 1 }
 
 	/// <summary>Its text is kept for the launcher to show.</summary>
 	public class Toast : Java.Lang.Object

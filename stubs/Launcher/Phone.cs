@@ -176,7 +176,7 @@ namespace Launcher
 			if (view.Id != 0)
 				line.Add(Name(view.Id));
 			if (view is TextView text && (text.Text != "" || view is EditText))
-				line.Add("\"" + text.Text + "\"");
+				line.Add("\"" + text.Text.Replace("\r", "").Replace("\n", "\\n") + "\"");
 			if (view is TextView colored && colored.TextColor != null)
 				line.Add("color " + colored.TextColor);
 			if (view is EditText edit && edit.Error != null)
