@@ -238,12 +238,13 @@ namespace Android.Content.Res
 			return XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", resources.GetResourceTypeName(id), resources.GetResourceEntryName(id) + ".xml"));
 		}
 
+		static readonly Lazy<List<XElement>> values = new Lazy<List<XElement>>(() => Directory.GetFiles(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "values"), "*.xml")
+			.SelectMany(f => XDocument.Load(f).Root.Elements()).ToList());
+
 		/// <summary>A value of values/, following @type/name references.</summary>
 		internal static string Value(string type, string name)
 		{
-			string value = Directory.GetFiles(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "values"), "*.xml")
-				.SelectMany(f => XDocument.Load(f).Root.Elements())
-				.First(e => e.Name.LocalName == type && (string)e.Attribute("name") == name).Value;
+			string value = values.Value.First(e => e.Name.LocalName == type && (string)e.Attribute("name") == name).Value;
 			return value.StartsWith("@") ? Value(value.Substring(1).Split('/')[0], value.Split('/')[1]) : value;
 		}
 
