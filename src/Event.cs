@@ -415,9 +415,9 @@ namespace GSMPanel
                             NegBalance = true;
                         }
                         res.TypeEvent = Event.EventType.Balance;
-                        // The sign comes from the words, not the digits; a number already carrying
-                        // '-' plus a debt word keeps both minus signs.
-                        try { res.Component = "Баланс " + (NegBalance ? "-" : "") + long.Parse(v); }
+                        // A debt word makes the balance negative; a number already carrying '-'
+                        // keeps its own sign.
+                        try { res.Component = "Баланс " + (NegBalance && !v.StartsWith("-") ? "-" : "") + long.Parse(v); }
                         catch { };
                     }
                 }
@@ -434,15 +434,13 @@ namespace GSMPanel
 
                     // The battery replacement event is added on top of the main one. "рб" is a
                     // plain substring test, so any word containing it triggers this. This extra
-                    // event gets no zone, name or event time copied.
+                    // event gets the message's device, name and times, but no zone.
                     if (message.Contains("замените бат") || message.Contains("рб"))
                     {
                         Array.Resize(ref nextResult, nextResult.Length + 1);
                         nextResult[nextResult.Length - 1] = new Event();
                         nextResult[nextResult.Length - 1].TypeEvent = EventType.BackUpPowerFailure;
-                        nextResult[nextResult.Length - 1].IDDevice = res.IDDevice;
-                        nextResult[nextResult.Length - 1].IDMessage = res.IDMessage;
-                        nextResult[nextResult.Length - 1].TimeStamp = res.TimeStamp;
+                        CopyFieldsFromEvent(nextResult[nextResult.Length - 1], res);
                     }
 
 
@@ -575,17 +573,18 @@ namespace GSMPanel
         /// <summary>
         /// Matches the number against the normalized number column of the contacts provider, so the
         /// number must be written in that form. Returns an empty string when no contact matches.
-        /// Needs contacts read permission; the cursor is never closed.
+        /// Needs contacts read permission.
         /// </summary>
         private static string GetContactNameByNumber(string Number)
         {
             Android.Net.Uri uri = Android.Provider.ContactsContract.CommonDataKinds.Phone.ContentUri;
             String[] projection = { Android.Provider.ContactsContract.Data.InterfaceConsts.DisplayName };
-            Android.Database.ICursor cursor = Android.App.Application.Context.ContentResolver.Query(uri, projection, "data4=?", new String[] { Number }, null);
-
-            if (cursor.MoveToFirst())
+            using (Android.Database.ICursor cursor = Android.App.Application.Context.ContentResolver.Query(uri, projection, "data4=?", new String[] { Number }, null))
             {
-                return cursor.GetString(cursor.GetColumnIndex(projection[0]));
+                if (cursor.MoveToFirst())
+                {
+                    return cursor.GetString(cursor.GetColumnIndex(projection[0]));
+                }
             }
 
             return "";

@@ -382,6 +382,7 @@ namespace GSMPanel
 				// The query is only a probe: if the OriginalID column is missing it throws and the
 				// catch adds the column. The cursor is never read.
 				ICursor cursor = db.Query("OriginalMessage", new string[]{ "OriginalID" }, null, null, null, null, null);
+				cursor.Close();
 			}
 			catch
 			{
@@ -411,6 +412,7 @@ namespace GSMPanel
 				// the second ADD COLUMN throws when PhoneNumber1 already exists without
 				// PhoneNumber2.
 				ICursor cursor = db.Query("Device", new string[] { "PhoneNumber1", "PhoneNumber2" }, null, null, null, null, null);
+				cursor.Close();
 			}
 			catch
 			{
@@ -430,6 +432,7 @@ namespace GSMPanel
 				// Probe for a column that is missing from tables created before it was added; a
 				// freshly created Device table already has it, so the catch does not run.
 				ICursor cursor = db.Query("Device", new string[]{ "PlayOnlyAlarmSound" }, null, null, null, null, null);
+				cursor.Close();
 			}
 			catch
 			{

@@ -31,9 +31,12 @@ namespace GSMPanel.Tests
 
 			Rows("UPDATE Device SET PlayOnlyAlarmSound=1");
 			Assert.DoesNotContain("notification", Run("sms +79001234567 Прибор закрыт"));
-			screen = Run("tap ic_menu", "tap Журнал событий", "sms +79001234567 Пожар зоны 1");
+			screen = Run("tap ic_menu", "tap Журнал событий", "sms +79001234567 Пожар зоны 1 замените батарею");
 			Assert.Contains("notification (alarm): Дом: Пожар", screen);
+			Assert.DoesNotContain("notification (event)", screen);
 			Assert.Contains("TextView textViewName \"Пожар\"", screen);
+			Assert.Contains("TextView textViewName \"Батарея разряжена\"", screen);
+			Assert.DoesNotContain("01.01.0001", screen);
 		}
 	}
 }
