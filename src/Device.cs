@@ -40,7 +40,7 @@ namespace GSMPanel
         public static int GetZoneID(int idDevice, byte number, Android.Content.Context context)
         {
             int result = 0;
-            using (Android.Database.Sqlite.SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.Config), Android.Content.FileCreationMode.Private, null))
+            using (Android.Database.Sqlite.SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), Android.Content.FileCreationMode.Private, null))
             {
                 using (Android.Database.ICursor cursor = db.Query("Zone", new string[] { "ID" }, "IDDevice=? AND Number=?", new string[] { idDevice.ToString(), number.ToString() }, null, null, null))
                 {

@@ -476,7 +476,7 @@ namespace GSMPanel
         private static bool IsPlayOnlyAlarm(int IDDevice, Context context)
         {
             bool result = false;
-            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.Config), FileCreationMode.Private, null))
+            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
                 using (ICursor cursor = db.Query("Device", new string[] { "PlayOnlyAlarmSound" }, "ID=?", new string[] { IDDevice.ToString() }, null, null, null))
                 {
@@ -498,7 +498,7 @@ namespace GSMPanel
         private static string GetDeviceName(int IDDevice, Context context)
         {
             string result = "Неизвестный прибор";
-            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.Config), FileCreationMode.Private, null))
+            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
                 using (ICursor cursor = db.Query("Device", new string[] { "Name" }, "ID=?", new string[] { IDDevice.ToString() }, null, null, null))
                 {
@@ -645,7 +645,7 @@ namespace GSMPanel
         private static int GetKeyID(byte number, Context context)
         {
             int result = 0;
-            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.Config), FileCreationMode.Private, null))
+            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
                 using (ICursor cursor = db.Query("Key", new string[] { "ID" }, "Number=?", new string[] { number.ToString() }, null, null, null))
                 {
@@ -666,7 +666,7 @@ namespace GSMPanel
         private static int GetZoneID(int idDevice, byte number, Context context)
         {
             int result = 0;
-            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.Config), FileCreationMode.Private, null))
+            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
                 using (ICursor cursor = db.Query("Zone", new string[] { "ID" }, "IDDevice=? AND Number=?", new string[] { idDevice.ToString(), number.ToString() }, null, null, null))
                 {
@@ -684,7 +684,7 @@ namespace GSMPanel
         private static int GetRelayID(byte number, Context context, int idDevice)
         {
             int result = 0;
-            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.Config), FileCreationMode.Private, null))
+            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
                 using (ICursor cursor = db.Query("Relay", new string[] { "ID" }, "IDDevice=? AND Number=?", new string[] { idDevice.ToString(), number.ToString() }, null, null, null))
                 {
@@ -706,7 +706,7 @@ namespace GSMPanel
         private static int GetDeviceID(string address, Context context)
         {
             int result = 0;
-            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.Config), FileCreationMode.Private, null))
+            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
                 using (ICursor cursor = db.Query("Device", new string[] { "ID" }, "PhoneNumber1=? OR PhoneNumber2=?", new string[] { address.ToString(), address.ToString() }, null, null, null))
                 {
@@ -726,7 +726,7 @@ namespace GSMPanel
         {
             long result = 0;
 
-            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.Config), FileCreationMode.Private, null))
+            using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
                 ContentValues cv = new ContentValues();
                 

@@ -77,7 +77,7 @@ namespace GSMPanel
 
             // The database is opened and closed on every load, so nothing stays open between
             // resumes.
-            using (var database = ApplicationContext.OpenOrCreateDatabase(GetString(Resource.String.databasePath), FileCreationMode.Private, null))
+            using (var database = ApplicationContext.OpenOrCreateDatabase(GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
                 // The cursor is disposed when this block ends, which is safe only because
                 // EventAdapter copies all rows into its own list in its constructor and never

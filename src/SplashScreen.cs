@@ -176,7 +176,7 @@ namespace GSMPanel
 		private bool CreateDBIfNotExists()
 		{
 			bool create = false;
-			using (var db = Application.OpenOrCreateDatabase(GetString(Resource.String.dbname), 0, null))
+			using (var db = Application.OpenOrCreateDatabase(GetString(Resource.String.DB_name), 0, null))
 			{
 				try
 				{

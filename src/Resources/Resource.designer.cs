@@ -74,19 +74,16 @@ namespace GSMPanel
 		}
 		public partial class String
 		{
-			public const int Config = 0x7f060001;
 			public const int DB_name = 0x7f060000;
-			public const int databasePath = 0x7f060003;
-			public const int dbname = 0x7f060002;
-			public const int group_notification_alarmes = 0x7f060005;
-			public const int group_notification_alarmes_description = 0x7f060006;
-			public const int group_notification_others = 0x7f060009;
-			public const int group_notification_others_description = 0x7f06000a;
-			public const int is_alarm_notification_channel_id = 0x7f060007;
-			public const int is_alarm_notification_channel_name = 0x7f060008;
-			public const int is_others_notification_channel_id = 0x7f06000b;
-			public const int is_others_notification_channel_name = 0x7f06000c;
-			public const int title_panel = 0x7f060004;
+			public const int group_notification_alarmes = 0x7f060002;
+			public const int group_notification_alarmes_description = 0x7f060003;
+			public const int group_notification_others = 0x7f060006;
+			public const int group_notification_others_description = 0x7f060007;
+			public const int is_alarm_notification_channel_id = 0x7f060004;
+			public const int is_alarm_notification_channel_name = 0x7f060005;
+			public const int is_others_notification_channel_id = 0x7f060008;
+			public const int is_others_notification_channel_name = 0x7f060009;
+			public const int title_panel = 0x7f060001;
 		}
 		public partial class Style
 		{
