@@ -61,7 +61,7 @@ namespace GSMPanel
 			if (mSwitch.Checked)
 			{
 				int colorValue;
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+				if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
 					colorValue = ApplicationContext.GetColor(Resource.Drawable.TitleBar);
 				else
 					colorValue = (int)ApplicationContext.Resources.GetColor(Resource.Drawable.TitleBar);

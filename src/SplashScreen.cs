@@ -50,7 +50,7 @@ namespace GSMPanel
 		{
 			base.OnCreate(bundle);
 			// Permission
-			if ((int)Build.VERSION.SdkInt >= 23)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
 			{
 				// Collect only the permissions not yet granted, so the dialog asks for nothing the
 				// user already allowed.
@@ -102,29 +102,29 @@ namespace GSMPanel
 			// Notification channels exist only from API 26 onward. Recreating an existing channel
 			// does not change its sound or importance, so edits here do not reach existing
 			// installs.
-			if ((int)Build.VERSION.SdkInt >= 26)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 			{
 				var notificationManager = (NotificationManager)GetSystemService(NotificationService);
 				var notificationGroup = new NotificationChannelGroup(GetString(Resource.String.group_notification_alarmes), GetString(Resource.String.group_notification_alarmes_description));
 
 				notificationManager.CreateNotificationChannelGroup(notificationGroup);
 
-				AudioAttributes alarmAudioAttributes = new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.Notification).Build();
+				AudioAttributes audioAttributes = new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.Notification).Build();
 				// Max importance gives alarm notifications a heads-up display, and this channel
 				// plays the alarm sound.
-				NotificationChannel alarmChannel = new NotificationChannel(GetString(Resource.String.is_alarm_notification_channel_id), GetString(Resource.String.is_alarm_notification_channel_name), NotificationImportance.Max);
-				alarmChannel.SetSound(Uri.Parse("android.resource://" + this.PackageName + "/" + Resource.Raw.Alarm), alarmAudioAttributes);
-				alarmChannel.Group = GetString(Resource.String.group_notification_alarmes);
-				notificationManager.CreateNotificationChannel(alarmChannel);
+				NotificationChannel channel = new NotificationChannel(GetString(Resource.String.is_alarm_notification_channel_id), GetString(Resource.String.is_alarm_notification_channel_name), NotificationImportance.Max);
+				channel.SetSound(Uri.Parse("android.resource://" + this.PackageName + "/" + Resource.Raw.Alarm), audioAttributes);
+				channel.Group = GetString(Resource.String.group_notification_alarmes);
+				notificationManager.CreateNotificationChannel(channel);
 
 				notificationGroup = new NotificationChannelGroup(GetString(Resource.String.group_notification_others), GetString(Resource.String.group_notification_others_description));
 				notificationManager.CreateNotificationChannelGroup(notificationGroup);
-				alarmAudioAttributes = new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.Notification).Build();
+				audioAttributes = new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.Notification).Build();
 				// Other events use default importance and a different sound.
-				alarmChannel = new NotificationChannel(GetString(Resource.String.is_others_notification_channel_id), GetString(Resource.String.is_others_notification_channel_name), NotificationImportance.Default);
-				alarmChannel.SetSound(Uri.Parse("android.resource://" + this.PackageName + "/" + Resource.Raw.Tritone), alarmAudioAttributes);
-				alarmChannel.Group = GetString(Resource.String.group_notification_others);
-				notificationManager.CreateNotificationChannel(alarmChannel);
+				channel = new NotificationChannel(GetString(Resource.String.is_others_notification_channel_id), GetString(Resource.String.is_others_notification_channel_name), NotificationImportance.Default);
+				channel.SetSound(Uri.Parse("android.resource://" + this.PackageName + "/" + Resource.Raw.Tritone), audioAttributes);
+				channel.Group = GetString(Resource.String.group_notification_others);
+				notificationManager.CreateNotificationChannel(channel);
 
 // SOUNDS https://developer.android.com/guide/topics/ui/notifiers/notifications#Sounds
 			}
@@ -153,7 +153,7 @@ namespace GSMPanel
 			StartActivity(typeof(MainActivity));
 		}
 
-		public static Intent lmsServiceIntent = null;
+		public static Intent serviceIntent = null;
 
 		/// <summary>
 		/// Stops any instance started earlier in this process before starting a fresh one. The
@@ -161,13 +161,13 @@ namespace GSMPanel
 		/// </summary>
 		private void RestoreService()
 		{
-			if (lmsServiceIntent != null)
+			if (serviceIntent != null)
 			{
-				StopService(lmsServiceIntent);
+				StopService(serviceIntent);
 			}
-			lmsServiceIntent = new Intent(this, typeof(GSMPanelService));
-			StartService(lmsServiceIntent);
-			BindService(lmsServiceIntent, new GSMPanelServiceConnection(this), Bind.AutoCreate);
+			serviceIntent = new Intent(this, typeof(GSMPanelService));
+			StartService(serviceIntent);
+			BindService(serviceIntent, new GSMPanelServiceConnection(this), Bind.AutoCreate);
 		}
 
 		/// <summary>
@@ -176,7 +176,7 @@ namespace GSMPanel
 		private bool CreateDBIfNotExists()
 		{
 			bool create = false;
-			using (var db = Application.OpenOrCreateDatabase(GetString(Resource.String.DB_name), 0, null))
+			using (var db = Application.OpenOrCreateDatabase(GetString(Resource.String.DB_name), FileCreationMode.Private, null))
 			{
 				try
 				{

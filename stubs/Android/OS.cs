@@ -8,7 +8,7 @@ namespace Android.OS
 	{
 	}
 
-	public enum BuildVersionCodes { O = 26 }
+	public enum BuildVersionCodes { M = 23, O = 26 }
 
 	public static class Build
 	{
