@@ -203,12 +203,12 @@ namespace GSMPanel
                     res.TypeEvent = Event.EventType.RelayOn;
                     // Relay messages carry no relay number, so relay 1 of the device is always
                     // assumed.
-                    res.IDRelay = GetRelayID(Convert.ToByte(1), context, res.IDDevice);
+                    res.IDRelay = GetRelayID(1, context, res.IDDevice);
                 }
                 else if (message.Contains("реле выключено"))
                 {
                     res.TypeEvent = Event.EventType.RelayOff;
-                    res.IDRelay = GetRelayID(Convert.ToByte(1), context, res.IDDevice);
+                    res.IDRelay = GetRelayID(1, context, res.IDDevice);
                 }
                 else if ( message.Contains("прибор открыт") )
                 {
@@ -633,7 +633,7 @@ namespace GSMPanel
             }
             else
             {
-                res.IDZone = GetZoneID(res.IDDevice, Convert.ToByte(1), context);
+                res.IDZone = GetZoneID(res.IDDevice, 1, context);
             }
 
             return resultEvents;
@@ -708,7 +708,7 @@ namespace GSMPanel
             int result = 0;
             using (SQLiteDatabase db = context.OpenOrCreateDatabase(context.GetString(Resource.String.DB_name), FileCreationMode.Private, null))
             {
-                using (ICursor cursor = db.Query("Device", new string[] { "ID" }, "PhoneNumber1=? OR PhoneNumber2=?", new string[] { address.ToString(), address.ToString() }, null, null, null))
+                using (ICursor cursor = db.Query("Device", new string[] { "ID" }, "PhoneNumber1=? OR PhoneNumber2=?", new string[] { address, address }, null, null, null))
                 {
                     if (cursor.Count > 0)
                     {

@@ -23,10 +23,9 @@ namespace GSMPanel
 
         public static void ClearReferences(Android.App.Activity CurrentActivity)
         {
-            Android.App.Activity currActivity = GetCurrentActivity();
             // Clears the reference only when the activity being torn down is the one stored, so a
             // newer activity set in the meantime is kept. Throws if the argument is null.
-            if (CurrentActivity.Equals(currActivity))
+            if (CurrentActivity.Equals(GetCurrentActivity()))
                 SetCurrentActivity(null);
         }
     }
