@@ -122,7 +122,7 @@ namespace GSMPanel
         public class HeaderAdapter : BaseAdapter
         {
 
-            List<ColumnHeader> _contactList;
+            List<ColumnHeader> _headerList;
             Activity _activity;
 
             /// <summary>Constructor</summary>
@@ -135,7 +135,7 @@ namespace GSMPanel
 
             private void FillColumns()
             {
-                _contactList = new List<ColumnHeader>();
+                _headerList = new List<ColumnHeader>();
 
                 ColumnHeader head = new ColumnHeader();
 
@@ -144,7 +144,7 @@ namespace GSMPanel
                 head.EventZone = "Зона";
                 head.EventComponent = "Дополнительно";
 
-                _contactList.Add(head);
+                _headerList.Add(head);
             }
 
             private class ColumnHeader
@@ -158,7 +158,7 @@ namespace GSMPanel
             /// <summary>Количество</summary>
             public override int Count
             {
-                get { return _contactList.Count; }
+                get { return _headerList.Count; }
             }
 
             public override Java.Lang.Object GetItem(int position)
@@ -182,21 +182,21 @@ namespace GSMPanel
 
                 // The header list always holds exactly one entry, so position is always 0 here.
                 View view = convertView ?? _activity.LayoutInflater.Inflate(Resource.Layout.EventItemView, parent, false);
-                TextView contactName = view.FindViewById<TextView>(Resource.Id.textViewDate);
-                contactName.Text = _contactList[position].EventDate;
-                contactName.SetBackgroundColor(Color.ParseColor("#F2B16F"));
+                TextView textView = view.FindViewById<TextView>(Resource.Id.textViewDate);
+                textView.Text = _headerList[position].EventDate;
+                textView.SetBackgroundColor(Color.ParseColor("#F2B16F"));
 
-                contactName = view.FindViewById<TextView>(Resource.Id.textViewName);
-                contactName.Text = _contactList[position].EventName;
-                contactName.SetBackgroundColor(Color.ParseColor("#F2B16F"));
+                textView = view.FindViewById<TextView>(Resource.Id.textViewName);
+                textView.Text = _headerList[position].EventName;
+                textView.SetBackgroundColor(Color.ParseColor("#F2B16F"));
 
-                contactName = view.FindViewById<TextView>(Resource.Id.textViewZone);
-                contactName.Text = _contactList[position].EventZone;
-                contactName.SetBackgroundColor(Color.ParseColor("#F2B16F"));
+                textView = view.FindViewById<TextView>(Resource.Id.textViewZone);
+                textView.Text = _headerList[position].EventZone;
+                textView.SetBackgroundColor(Color.ParseColor("#F2B16F"));
 
-                contactName = view.FindViewById<TextView>(Resource.Id.textViewComponent);
-                contactName.Text = _contactList[position].EventComponent;
-                contactName.SetBackgroundColor(Color.ParseColor("#F2B16F"));
+                textView = view.FindViewById<TextView>(Resource.Id.textViewComponent);
+                textView.Text = _headerList[position].EventComponent;
+                textView.SetBackgroundColor(Color.ParseColor("#F2B16F"));
 
                 return view;
 
@@ -320,59 +320,59 @@ namespace GSMPanel
                 // A recycled view keeps its old colours, so every cell below has both its
                 // background and its text colour set again each time.
                 View view = convertView ?? _activity.LayoutInflater.Inflate(Resource.Layout.EventItemView, parent, false);
-                TextView contactName = view.FindViewById<TextView>(Resource.Id.textViewDate);
-                contactName.Text = _eventList[position].EventDate;
-                SetBackColor(isOdd, contactName);
+                TextView textView = view.FindViewById<TextView>(Resource.Id.textViewDate);
+                textView.Text = _eventList[position].EventDate;
+                SetBackColor(isOdd, textView);
 
-                SetTextColor(position, contactName);
+                SetTextColor(position, textView);
 
-                contactName = view.FindViewById<TextView>(Resource.Id.textViewName);
-                contactName.Text = _eventList[position].EventName;
-                SetBackColor(isOdd, contactName);
-                SetTextColor(position, contactName);
+                textView = view.FindViewById<TextView>(Resource.Id.textViewName);
+                textView.Text = _eventList[position].EventName;
+                SetBackColor(isOdd, textView);
+                SetTextColor(position, textView);
 
-                contactName = view.FindViewById<TextView>(Resource.Id.textViewZone);
-                contactName.Text = _eventList[position].EventZone;
-                SetBackColor(isOdd, contactName);
-                SetTextColor(position, contactName);
+                textView = view.FindViewById<TextView>(Resource.Id.textViewZone);
+                textView.Text = _eventList[position].EventZone;
+                SetBackColor(isOdd, textView);
+                SetTextColor(position, textView);
 
-                contactName = view.FindViewById<TextView>(Resource.Id.textViewComponent);
-                contactName.Text = _eventList[position].EventComponent;
-                SetBackColor(isOdd, contactName);
-                SetTextColor(position, contactName);
+                textView = view.FindViewById<TextView>(Resource.Id.textViewComponent);
+                textView.Text = _eventList[position].EventComponent;
+                SetBackColor(isOdd, textView);
+                SetTextColor(position, textView);
 
                 return view;
 
             }
 
-            private static void SetBackColor(bool isOdd, TextView contactName)
+            private static void SetBackColor(bool isOdd, TextView textView)
             {
                 if (isOdd)
                 {
-                    contactName.SetBackgroundResource(Resource.Drawable.metal_device);
+                    textView.SetBackgroundResource(Resource.Drawable.metal_device);
                 }
                 else
                 {
-                    contactName.SetBackgroundColor(Color.White);
+                    textView.SetBackgroundColor(Color.White);
                 }
             }
 
-            private void SetTextColor(int position, TextView contactName)
+            private void SetTextColor(int position, TextView textView)
             {
                 // Alarm is checked before fire, so an event flagged as both shows blue. Events of
                 // any other type fall back to black, which also resets colours left on a reused
                 // view.
                 if (_eventList[position].IsAlarm)
                 {
-                    contactName.SetTextColor(Color.Blue);
+                    textView.SetTextColor(Color.Blue);
                 }
                 else if (_eventList[position].IsFire)
                 {
-                    contactName.SetTextColor(Color.Red);
+                    textView.SetTextColor(Color.Red);
                 }
                 else
                 {
-                    contactName.SetTextColor(Color.Black);
+                    textView.SetTextColor(Color.Black);
                 }
             }
         }
