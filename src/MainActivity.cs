@@ -177,16 +177,16 @@ namespace GSMPanel
 							tvHeader.Gravity = GravityFlags.Left | GravityFlags.CenterVertical;
 							TableHeader.AddView(tvHeader);
 
-							ImageView tvMenu = new ImageView(this);
-							tvMenu.SetBackgroundColor(Color.Transparent);
-							tvMenu.SetImageResource(Resource.Drawable.ic_menu);
-							tvMenu.SetPadding(0, 0, padding, 0);
+							ImageView ivMenu = new ImageView(this);
+							ivMenu.SetBackgroundColor(Color.Transparent);
+							ivMenu.SetImageResource(Resource.Drawable.ic_menu);
+							ivMenu.SetPadding(0, 0, padding, 0);
 							trlHeader = new TableRow.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 							trlHeader.Gravity = GravityFlags.Right | GravityFlags.CenterVertical;
-							tvMenu.LayoutParameters = trlHeader;
-							tvMenu.Click += ContextMenu_Click;
-							tvMenu.SetTag(Resource.Id.tlDevices, cursor.GetInt(cursor.GetColumnIndex("ID")));
-							TableHeader.AddView(tvMenu);
+							ivMenu.LayoutParameters = trlHeader;
+							ivMenu.Click += ContextMenu_Click;
+							ivMenu.SetTag(Resource.Id.tlDevices, cursor.GetInt(cursor.GetColumnIndex("ID")));
+							TableHeader.AddView(ivMenu);
 
 							tlDevices.AddView(TableHeader);
 							TableLayout tlNeighbour = new TableLayout(this);
@@ -378,19 +378,19 @@ namespace GSMPanel
 					// cast to Event.EventType, so Armed and Disarmed must have the values 1 and 2
 					// for the labels and the commands to agree.
 					int item = arg1.Item.ItemId;
-					int r1 = item / 100;
-					int r2 = (item - r1 * 100) / 10;
-					Event.EventType processedEvent = (Event.EventType)(item - r1 * 100 - r2 * 10);
+					int idDevice = item / 100;
+					int zone = (item - idDevice * 100) / 10;
+					Event.EventType processedEvent = (Event.EventType)(item - idDevice * 100 - zone * 10);
 					switch (processedEvent)
 					{
 						case Event.EventType.Armed:
 							// Zone 0 sends the bare word with no zone prefix, which addresses all
 							// zones. Zones 1 and 2 are prefixed with their number and a space, for
 							// example "2 ВЗЯТЬ".
-							SendCommand(r1, Device.GetZoneID(r1, (byte)r2, this), 0, (r2 != 0? r2.ToString() + " ":"") + "ВЗЯТЬ", "Постановка на охрану" + (r2 != 0 ? "" : "\r\nВсе зоны"));
+							SendCommand(idDevice, Device.GetZoneID(idDevice, (byte)zone, this), 0, (zone != 0? zone.ToString() + " ":"") + "ВЗЯТЬ", "Постановка на охрану" + (zone != 0 ? "" : "\r\nВсе зоны"));
 							break;
 						case Event.EventType.Disarmed:
-							SendCommand(r1, Device.GetZoneID(r1, (byte)r2, this), 0, (r2 != 0 ? r2.ToString() + " " : "") + "СНЯТЬ", "Снятие с охраны" + (r2 != 0 ? "" : "\r\nВсе зоны"));
+							SendCommand(idDevice, Device.GetZoneID(idDevice, (byte)zone, this), 0, (zone != 0 ? zone.ToString() + " " : "") + "СНЯТЬ", "Снятие с охраны" + (zone != 0 ? "" : "\r\nВсе зоны"));
 							break;
 					}
 				};
@@ -404,16 +404,16 @@ namespace GSMPanel
 			Button sMenu = (Button)sender;
 			// Uses the same device * 100 + zone * 10 + action tag layout as the popup menu IDs.
 			int item = Convert.ToInt32(sMenu.GetTag(Resource.Id.tlDevices));
-			int r1 = item / 100;
-			int r2 = (item - r1 * 100) / 10;
-			Event.EventType processedEvent = (Event.EventType)(item - r1 * 100 - r2 * 10);
+			int idDevice = item / 100;
+			int zone = (item - idDevice * 100) / 10;
+			Event.EventType processedEvent = (Event.EventType)(item - idDevice * 100 - zone * 10);
 			switch (processedEvent)
 			{
 				case Event.EventType.Armed:
-					SendCommand(r1, Device.GetZoneID(r1, (byte)r2, this), 0, (r2 != 0 ? r2.ToString() + " " : "") + "ВЗЯТЬ", "Постановка на охрану" + (r2 != 0 ? "" : "\r\nВсе зоны"));
+					SendCommand(idDevice, Device.GetZoneID(idDevice, (byte)zone, this), 0, (zone != 0 ? zone.ToString() + " " : "") + "ВЗЯТЬ", "Постановка на охрану" + (zone != 0 ? "" : "\r\nВсе зоны"));
 					break;
 				case Event.EventType.Disarmed:
-					SendCommand(r1, Device.GetZoneID(r1, (byte)r2, this), 0, (r2 != 0 ? r2.ToString() + " " : "") + "СНЯТЬ", "Снятие с охраны" + (r2 != 0 ? "" : "\r\nВсе зоны"));
+					SendCommand(idDevice, Device.GetZoneID(idDevice, (byte)zone, this), 0, (zone != 0 ? zone.ToString() + " " : "") + "СНЯТЬ", "Снятие с охраны" + (zone != 0 ? "" : "\r\nВсе зоны"));
 					break;
 			}
 			alert?.Dismiss();
@@ -424,12 +424,12 @@ namespace GSMPanel
 		/// </summary>
 		private void ContextMenu_Click(object sender, EventArgs e)
 		{
-			ImageView ifvMenu = (ImageView)sender;
-			currentDevice = Convert.ToInt32(ifvMenu.GetTag(Resource.Id.tlDevices));
+			ImageView ivMenu = (ImageView)sender;
+			currentDevice = Convert.ToInt32(ivMenu.GetTag(Resource.Id.tlDevices));
 			// Создаем обработчик для наших дочерних View-компонентов
 			var context = new ContextThemeWrapper(this, Resource.Style.RoundedEditText);
 			// Инициализируем объект контекстного меню
-			PopupMenu popup = new PopupMenu(context, ifvMenu);
+			PopupMenu popup = new PopupMenu(context, ivMenu);
 			// Загрузка меню команд
 			popup.Inflate(Resource.Menu.DeviceMenu);
 
