@@ -97,9 +97,9 @@ namespace GSMPanel
 								cv.Put("TimeState", time.ToString("dd.MM.yyyy HH:mm:ss"));
 								cv.Put("OriginalID", sms.GetLong(0));
 								long idMessage = db.Insert("OriginalMessage", null, cv);
-								foreach (Event message in Event.Parse(sms.GetString(1), address, idMessage, time, sms.GetLong(2), this))
+								foreach (Event evt in Event.Parse(sms.GetString(1), address, idMessage, time, sms.GetLong(2), this))
 								{
-									Notify(message, message.Save(this));
+									Notify(evt, evt.Save(this));
 								}
 								read = true;
 							}
@@ -121,14 +121,14 @@ namespace GSMPanel
 		/// Alarms and fires go to the alarm channel; other events to the others channel, unless the
 		/// panel plays only the alarm sound.
 		/// </summary>
-		private void Notify(Event message, long id)
+		private void Notify(Event evt, long id)
 		{
-			bool alarm = message.IsAlarm || message.IsFire;
-			if (!alarm && message.PlayOnlyAlarmSound)
+			bool alarm = evt.IsAlarm || evt.IsFire;
+			if (!alarm && evt.PlayOnlyAlarmSound)
 				return;
 			Notification notification = new Notification.Builder(this, GetString(alarm ? Resource.String.is_alarm_notification_channel_id : Resource.String.is_others_notification_channel_id))
-				.SetContentTitle(message.DeviceName)
-				.SetContentText((MainActivity.GetDescription(typeof(Event.EventType), message.TypeEvent.ToString()) + " " + message.Component).Trim())
+				.SetContentTitle(evt.DeviceName)
+				.SetContentText((MainActivity.GetDescription(typeof(Event.EventType), evt.TypeEvent.ToString()) + " " + evt.Component).Trim())
 				.SetSmallIcon(Resource.Mipmap.logo)
 				.Build();
 			((NotificationManager)GetSystemService(NotificationService)).Notify((int)id, notification);
